@@ -377,7 +377,7 @@ namespace Welvidor.ACADUtils
             matrixArray[8] = 0.0;
             matrixArray[9] = 0.0;
             matrixArray[10] = 1.0;
-            matrixArray[11] = 0.00;
+            matrixArray[11] = moveByVector.Z;
 
             matrixArray[12] = 0.0;
             matrixArray[13] = 0.0;

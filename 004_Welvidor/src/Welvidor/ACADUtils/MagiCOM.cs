@@ -661,7 +661,7 @@ namespace Welvidor.ACADUtils
                 if (smg == string.Empty)
                     smg = cs;
 
-                new MagiCOMException(smg, err, le, mCallTrackerStr);
+                throw new MagiCOMException(smg, err, le, mCallTrackerStr);
             }
         }
         

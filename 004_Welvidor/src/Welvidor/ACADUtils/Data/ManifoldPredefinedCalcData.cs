@@ -34,12 +34,11 @@ namespace Welvidor.ACADUtils.Data
             get { return UseTemperatureByPart ? 1 : 0; }
             set
             {
-                // The check tests DeltaT, the stored temperature difference, and not the value
-                // being assigned.
-                if (DeltaT < 0 || DeltaT > 1)
+                // Only the modes 0 and 1 are known.
+                if (value < 0 || value > 1)
                     throw new System.Exception("Unidentified temperature mode.");
 
-                // Only the value 1 sets the flag; 0 and any other number clear it.
+                // The value 1 sets the flag and 0 clears it.
                 UseTemperatureByPart = value == 1;
             }
         }
