@@ -75,11 +75,11 @@ namespace CaldeTo.BusinessLogic
             MagiComUtils magiComUtils = MagiComUtils.GetMagiComUtilsInstance();
             // Items are gathered only when the selection ends normally; otherwise an empty list is
             // returned.
-            SelectObjectsRetVal _param = SelectObjectsRetVal.ssNormal;
+            SelectObjectsRetVal _param = SelectObjectsRetVal.OK;
             AcadHandlesList filteredHandlesList = ACADUtils.SelectObjects(
                 AppConstants.ApplicationName + " Select LK Systems manifolds for the list of materials",
                 ref _param, false);
-            if (_param == SelectObjectsRetVal.ssNormal)
+            if (_param == SelectObjectsRetVal.OK)
             {
                 // The MagiCAD logging flags are turned off during the loop and then restored. This
                 // is not done in a finally block, so an exception leaves them off.

@@ -35,6 +35,11 @@ namespace Welvidor.ACADUtils
             /// </summary>
             EWA_SYSTEMTYPE_OVERPRESSURE = 0,	// Cable system for overpressure - positive pressure (default)
             EWA_SYSTEMTYPE_UNDERPRESSURE = 1,	// Cable system for underpressure - negative pressure
+            /// <summary>
+            /// The supply and the return side of a hydraulic (heating or cooling) system.
+            /// </summary>
+            EWA_HydraulicSystem = EWA_SYSTEMTYPE_HEAT,
+            EWA_HydraulicReturn = EWA_SYSTEMTYPE_HEAT_RETURN,
         }
 
         /// <summary>
