@@ -56,7 +56,7 @@ namespace CaldeTo.UI
 			// The per-part temperature difference is kept only when the given data already uses
 			// it.
 			if (calcData == null || !calcData.UseTemperatureByPart)
-				Data.DeltaT = system.TemperatureDifference;
+				Data.DeltaT = SystemDeltaT;
 
 			UseHeatingPower = false;
 
