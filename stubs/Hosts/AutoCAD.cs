@@ -121,7 +121,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public ObjectId(Handle handle) { Handle = handle; }
         public Handle Handle { get; }
-        public bool IsNull => Handle.Value == 0;
     }
 
     public struct TypedValue
@@ -131,18 +130,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public object Value { get; }
     }
 
-    public class ResultBuffer : IEnumerable<TypedValue>, IDisposable
+    public class ResultBuffer : IEnumerable<TypedValue>
     {
         private readonly List<TypedValue> values;
         public ResultBuffer(params TypedValue[] values) { this.values = values.ToList(); }
-        public void Add(TypedValue value) { values.Add(value); }
         public TypedValue[] AsArray() => values.ToArray();
         public IEnumerator<TypedValue> GetEnumerator() => values.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        public void Dispose() { }
     }
 
-    public class DBObject : IDisposable
+    public class DBObject
     {
         // XData groups by application name, each starting with its 1001 item.
         private readonly Dictionary<string, List<TypedValue>> xdata = new Dictionary<string, List<TypedValue>>();
@@ -186,8 +183,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ResultBuffer GetXDataForApplication(string appName) =>
             xdata.TryGetValue(appName, out List<TypedValue> group) ? new ResultBuffer(group.ToArray()) : null;
-
-        public void Dispose() { }
     }
 
     public class Entity : DBObject

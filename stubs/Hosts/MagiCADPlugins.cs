@@ -9,8 +9,7 @@ namespace MagiCAD.Plugins.Common
 {
     public class PlatformSettings
     {
-        public string Settings { get; private set; }
-        public static PlatformSettings Set(string settings) => new PlatformSettings { Settings = settings };
+        public static PlatformSettings Set(string settings) => new PlatformSettings();
     }
 }
 
@@ -21,11 +20,8 @@ namespace MagiCAD.Plugins.Models
     /// </summary>
     public class CustomerData
     {
-        public string[] Values { get; private set; }
-
         public static CustomerData CreateCustomerData(string customerName, string platformInterfaceIdentifier, string pluginName, string pluginVersion,
-            string applicationId, string platformInterfaceName, string platformInterfaceId, string clientId, string clientKey) =>
-            new CustomerData { Values = new[] { customerName, platformInterfaceIdentifier, pluginName, pluginVersion, applicationId, platformInterfaceName, platformInterfaceId, clientId, clientKey } };
+            string applicationId, string platformInterfaceName, string platformInterfaceId, string clientId, string clientKey) => new CustomerData();
     }
 }
 
