@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Runtime.Serialization;
 using System.Windows.Media.Media3D;
@@ -323,7 +324,7 @@ namespace CaldeTo.BusinessLogic
         /// </summary>
         protected string CreateProductPackage()
         {
-            if (MCProductPackage.GetHandlesList().Count == 0)
+            if (!MCProductPackage.Any())
                 return string.Empty;
             return MagiComUtils.CreateProductPackage(MCProductPackage);
         }
