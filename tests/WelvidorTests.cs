@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Welvidor.ACADUtils;
@@ -46,6 +47,18 @@ namespace CaldeTo.Tests
 
             mc.LogErrors = false;
             Assert.Equal(-2, mc.GetPartAtt(handle, "/part/nothing", out value));
+        }
+
+        [Fact]
+        public void CallWithoutMagiCADThrowsNotLoaded()
+        {
+            MagiCOM mc = new MagiCOM();
+            // As after a failed COM lookup in the constructor.
+            typeof(MagiCOM).GetField("mMc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mc, null);
+            typeof(MagiCOM).GetField("mMc202107", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mc, null);
+
+            Assert.Throws<Welvidor.Utils.ApplicationException>(() => mc.GetVersion());
+            Assert.Equal("MagiCAD is not loaded", mc.GetLastCallString());
         }
     }
 

@@ -81,65 +81,70 @@ namespace CaldeTo.BusinessLogic
                 ref _param, false);
             if (_param == SelectObjectsRetVal.OK)
             {
-                // The MagiCAD logging flags are turned off during the loop and then restored. This
-                // is not done in a finally block, so an exception leaves them off.
+                // The MagiCAD logging flags are turned off during the loop and then restored, in a
+                // finally block so that an exception does not leave them off.
                 bool TrackCalls = magiComUtils.TrackCalls;
                 bool LogErrors = magiComUtils.LogErrors;
                 bool LogEverything = magiComUtils.LogEverything;
 
                 magiComUtils.LogErrors = magiComUtils.LogEverything = magiComUtils.TrackCalls = false;
 
-                foreach (string HandleEx in filteredHandlesList.GetHandlesList())
+                try
                 {
-                    string HandleEx_parentHandle = HandleEx.ToUpper();
-                    // Handles are upper-cased so they compare consistently with those already in
-                    // the processed list.
-                    if (!AcadHandlesList.IsRealAcadHandle(HandleEx_parentHandle)) continue;
+                    foreach (string HandleEx in filteredHandlesList.GetHandlesList())
+                    {
+                        string HandleEx_parentHandle = HandleEx.ToUpper();
+                        // Handles are upper-cased so they compare consistently with those already in
+                        // the processed list.
+                        if (!AcadHandlesList.IsRealAcadHandle(HandleEx_parentHandle)) continue;
 
-                    string sXData = XDataUtils.GetXData(HandleEx_parentHandle, 
-                        AppConstants.XDataApplicationName, AppConstants.XDataVariableName);
-                    if (String.IsNullOrEmpty(sXData))
-                    {
-                        // A selected sub-part has no data of its own, so the data is read from its
-                        // package's main part instead.
-                        HandleEx_parentHandle = magiComUtils.GetPackageMainPart(HandleEx_parentHandle).ToUpper();
-                        if (AcadHandlesList.IsRealAcadHandle(HandleEx_parentHandle))
-                            if (!HandlesProcessed.Contains(HandleEx_parentHandle))
-                                sXData = XDataUtils.GetXData(HandleEx_parentHandle, 
-                                    AppConstants.XDataApplicationName, AppConstants.XDataVariableName);
-                    }
-                    if (!String.IsNullOrEmpty(sXData))
-                    {
-                        // Each manifold is counted only once, even if several of its parts were
-                        // selected.
-                        if (!HandlesProcessed.Contains(HandleEx_parentHandle))
+                        string sXData = XDataUtils.GetXData(HandleEx_parentHandle, 
+                            AppConstants.XDataApplicationName, AppConstants.XDataVariableName);
+                        if (String.IsNullOrEmpty(sXData))
                         {
-                            CAD_Data _q = JSonSerializer.Deserialize<CAD_Data>(sXData);
-                            if (_q != null)
+                            // A selected sub-part has no data of its own, so the data is read from its
+                            // package's main part instead.
+                            HandleEx_parentHandle = magiComUtils.GetPackageMainPart(HandleEx_parentHandle).ToUpper();
+                            if (AcadHandlesList.IsRealAcadHandle(HandleEx_parentHandle))
+                                if (!HandlesProcessed.Contains(HandleEx_parentHandle))
+                                    sXData = XDataUtils.GetXData(HandleEx_parentHandle, 
+                                        AppConstants.XDataApplicationName, AppConstants.XDataVariableName);
+                        }
+                        if (!String.IsNullOrEmpty(sXData))
+                        {
+                            // Each manifold is counted only once, even if several of its parts were
+                            // selected.
+                            if (!HandlesProcessed.Contains(HandleEx_parentHandle))
                             {
-                                HandlesProcessed.Add(HandleEx_parentHandle);
-                                foreach (var bom_item in _q.BOM)
+                                CAD_Data _q = JSonSerializer.Deserialize<CAD_Data>(sXData);
+                                if (_q != null)
                                 {
-                                    // Rows are merged only when article, title and manifold
-                                    // description all match. Identical items from differently
-                                    // described manifolds stay as separate lines.
-                                    BOM_Item _bi = ret.Find(bi => 
-                                        bi.ArticleNumber == bom_item.ArticleNumber && 
-                                        bi.Description == _q.Description && 
-                                        bi.Title == bom_item.Title);
-                                    if (_bi != null)
-                                        _bi.Amount += bom_item.Amount;
-                                    else
-                                        ret.Add(new BOM_Item(_q.Description, bom_item.ArticleNumber, bom_item.NRFNumber, bom_item.Title, bom_item.Amount));
+                                    HandlesProcessed.Add(HandleEx_parentHandle);
+                                    foreach (var bom_item in _q.BOM)
+                                    {
+                                        // Rows are merged only when article, title and manifold
+                                        // description all match. Identical items from differently
+                                        // described manifolds stay as separate lines.
+                                        BOM_Item _bi = ret.Find(bi => 
+                                            bi.ArticleNumber == bom_item.ArticleNumber && 
+                                            bi.Description == _q.Description && 
+                                            bi.Title == bom_item.Title);
+                                        if (_bi != null)
+                                            _bi.Amount += bom_item.Amount;
+                                        else
+                                            ret.Add(new BOM_Item(_q.Description, bom_item.ArticleNumber, bom_item.NRFNumber, bom_item.Title, bom_item.Amount));
+                                    }
                                 }
                             }
                         }
                     }
                 }
-
-                magiComUtils.TrackCalls = TrackCalls;
-                magiComUtils.LogErrors = LogErrors;
-                magiComUtils.LogEverything = LogEverything;
+                finally
+                {
+                    magiComUtils.TrackCalls = TrackCalls;
+                    magiComUtils.LogErrors = LogErrors;
+                    magiComUtils.LogEverything = LogEverything;
+                }
             }
             return ret;
         }

@@ -192,7 +192,7 @@ namespace CaldeTo.BusinessLogic
 
                 CadData.ManifoldReturn.MC_Handle = nBranchHandle;
 
-                pipeSeriesFitOnLength = GetPipeSeriesFitOnLengthValue(CadData.ManifoldSupply.FeedPipeDiameter);
+                pipeSeriesFitOnLength = GetPipeSeriesFitOnLengthValue(CadData.ManifoldReturn.FeedPipeDiameter);
 
                 if (!CreateValve(CadData.ManifoldReturn, "RV", MCSystemID, EWA_SystemType.EWA_HydraulicReturn, pipeSeriesFitOnLength, null))
                     return false;

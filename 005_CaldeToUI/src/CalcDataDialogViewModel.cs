@@ -27,6 +27,10 @@ namespace CaldeTo.UI
 
 		private Dispatcher dispatcher;
 
+		// Held by each recalculation and by Finish, so Finish cannot change Data while a
+		// recalculation that has passed its IsFinished check is still writing it.
+		private readonly object recalculationLock = new object();
+
 		public CalcDataDialogViewModel(Dispatcher dispatcher, MagiProjHeatingSystem system, ManifoldPredefinedCalcData calcData = null)
 		{
 			this.dispatcher = dispatcher;
@@ -85,7 +89,8 @@ namespace CaldeTo.UI
 			{
 				while (!ct.IsCancellationRequested)
 				{
-					RecalculateRequired();
+					lock (recalculationLock)
+						RecalculateRequired();
 					// Joining the current thread with a timeout acts as a 100 ms pause between
 					// recalculations.
 					System.Threading.Thread.CurrentThread.Join(100);
@@ -497,9 +502,9 @@ namespace CaldeTo.UI
 
 		bool CanCalculateFlow()
 		{
-			// This uses the DeltaT property, which is rounded to 0 decimals while the field is
-			// unfocused. So a difference of 0.4 counts as 0 and flow is not computed.
-			return LiquidDensity > 0.0 && LiquidSpecificHeatCapacity > 0.0 && DeltaT > 0.0;
+			// This uses the stored difference, not the DeltaT property that is rounded to 0
+			// decimals while the field is unfocused, so a difference of 0.4 still gives a flow.
+			return LiquidDensity > 0.0 && LiquidSpecificHeatCapacity > 0.0 && Data.DeltaT > 0.0;
 		}
 
 		double CalculateFlow()
@@ -666,14 +671,17 @@ namespace CaldeTo.UI
 
 		void FinishExecute(object parameter)
 		{
-			// IsFinished is set first so that setters and the loop stop changing Data before it is
-			// handed out.
-			IsFinished = true;
+			lock (recalculationLock)
+			{
+				// IsFinished is set first so that setters and the loop stop changing Data before it is
+				// handed out.
+				IsFinished = true;
 
-			// When the system difference is used, the returned data carries DeltaT 0 instead of
-			// the system value.
-			if (!Data.UseTemperatureByPart)
-				Data.DeltaT = 0.0;
+				// When the system difference is used, the returned data carries DeltaT 0 instead of
+				// the system value.
+				if (!Data.UseTemperatureByPart)
+					Data.DeltaT = 0.0;
+			}
 
 			doPeriodicRecalculationCancellationTokenSource.Cancel();
 

@@ -58,7 +58,7 @@ namespace Autodesk.AutoCAD.Geometry
         public double X { get; }
         public double Y { get; }
         public double Length => Math.Sqrt(X * X + Y * Y);
-        public double GetAngleTo(Vector2d v) => Math.Atan2(X * v.Y - Y * v.X, X * v.X + Y * v.Y);
+        public double Angle => Math.Atan2(Y, X) < 0 ? Math.Atan2(Y, X) + 2 * Math.PI : Math.Atan2(Y, X);
         public Vector2d RotateBy(double angle) => new Vector2d(X * Math.Cos(angle) - Y * Math.Sin(angle), X * Math.Sin(angle) + Y * Math.Cos(angle));
     }
 

@@ -324,9 +324,9 @@ namespace Welvidor.ACADUtils
 
             Autodesk.AutoCAD.Geometry.Vector2d rotateBy2d = new Autodesk.AutoCAD.Geometry.Vector2d(rotateByAngle.X, rotateByAngle.Y);
 
-            // GetAngleTo on 2D vectors gives a signed angle, so the rotation follows the from-to
-            // direction; Z of all inputs is ignored and the point keeps its Z.
-            double dangle = angleFrom2d.GetAngleTo(angleTo2d);
+            // The difference of the two directions' angles is signed, so the rotation follows the
+            // from-to direction; Z of all inputs is ignored and the point keeps its Z.
+            double dangle = angleTo2d.Angle - angleFrom2d.Angle;
 
             rotateBy2d = rotateBy2d.RotateBy(dangle);
 
@@ -402,12 +402,11 @@ namespace Welvidor.ACADUtils
             {
                 Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 
+                using (doc.LockDocument())
                 using (Transaction trans = doc.TransactionManager.StartTransaction())
                 {
                     try
                     {
-                        doc.LockDocument();
-
                         // Open the Block table for read
                         BlockTable acBlkTbl = trans.GetObject(doc.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
 
@@ -454,12 +453,11 @@ namespace Welvidor.ACADUtils
 
                 Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 
+                using (doc.LockDocument())
                 using (Transaction trans = doc.TransactionManager.StartTransaction())
                 {
                     try
                     {
-                        doc.LockDocument();
-
                         // Open the object for write
                         Entity ent = (Entity)trans.GetObject(objectId, OpenMode.ForWrite);
                         // The cast throws for a non-entity handle, and the transaction is then

@@ -52,8 +52,9 @@ namespace Welvidor.ACADUtils
             catch { mMc = null; }
 
             // Only the base interface is checked here; the newer interface is checked per call in
-            // GetDatasetStreamAsBase64.
-            CheckLoaded(201104);
+            // GetDatasetStreamAsBase64. The check's exception is not passed on, so the constructor
+            // does not fail while MagiCAD is not loaded.
+            try { CheckLoaded(201104); } catch (Welvidor.Utils.ApplicationException) { }
         }
 
         /// <summary>
@@ -149,8 +150,8 @@ namespace Welvidor.ACADUtils
 
         /// <summary>
         /// The apiVersion argument picks which interface must be present: 201104 checks mMc and
-        /// 202107 checks mMc202107. Any other value leaves loaded false and sets the not-loaded
-        /// message.
+        /// 202107 checks mMc202107. Any other value leaves loaded false. When the interface is
+        /// missing, the not-loaded message is set and thrown.
         /// </summary>
         private void CheckLoaded(int apiVersion = 201104)
         {
@@ -170,7 +171,7 @@ namespace Welvidor.ACADUtils
                 // This overwrites the last call string, so GetLastCallString shows "MagiCAD is not
                 // loaded" after a failed check.
                 mCallTrackerStr = "MagiCAD is not loaded";
-                new Welvidor.Utils.ApplicationException(mCallTrackerStr);
+                throw new Welvidor.Utils.ApplicationException(mCallTrackerStr);
             }
         }
         /// <summary>
