@@ -58,7 +58,7 @@ namespace Autodesk.AutoCAD.Geometry
         public double X { get; }
         public double Y { get; }
         public double Length => Math.Sqrt(X * X + Y * Y);
-        public double Angle => Math.Atan2(Y, X) < 0 ? Math.Atan2(Y, X) + 2 * Math.PI : Math.Atan2(Y, X);
+        public double Angle { get { double angle = Math.Atan2(Y, X); return angle < 0 ? angle + 2 * Math.PI : angle; } }
         public Vector2d RotateBy(double angle) => new Vector2d(X * Math.Cos(angle) - Y * Math.Sin(angle), X * Math.Sin(angle) + Y * Math.Cos(angle));
     }
 
