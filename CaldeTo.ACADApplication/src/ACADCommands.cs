@@ -156,12 +156,10 @@ namespace CaldeTo.ACADApplication
                 if (!AppConstants.IsMagiCADLoaded())
                     throw new System.Exception("Please, load the MagiCAD and open the MagiCAD project.");
 
-                // The same number is used for the check and for the message text, so the two must
-                // be changed together; any version below it stops here before calculation data is
-                // touched.
-                if (AppConstants.GetMagiCADVersion() < 20161100)
+                // Any version below the minimum stops here before calculation data is touched.
+                if (AppConstants.GetMagiCADVersion() < AppConstants.MagiCADMinVersionForManifoldCalcData)
                     throw new System.Exception(string.Format("For this operation the MagiCAD version {0} or higher is required.",
-             AppConstants.GetMagiCADVesionAsString(20161100)));
+             AppConstants.GetMagiCADVesionAsString(AppConstants.MagiCADMinVersionForManifoldCalcData)));
 
                 FHManifoldCalcDataUpdater.UpdateFHManifoldCalcData();
             }

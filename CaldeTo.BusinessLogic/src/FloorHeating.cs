@@ -97,7 +97,7 @@ namespace CaldeTo.BusinessLogic
             if (string.IsNullOrEmpty(mcProductPackage))
                 return false;
 
-            if (!SetXData(mcProductPackage, "CaldeToData"))
+            if (!SetXData(mcProductPackage, AppConstants.XDataVariableName))
                 return false;
 
             if (!MoveModel(mcProductPackage))
@@ -110,7 +110,7 @@ namespace CaldeTo.BusinessLogic
         {
             string message = string.Empty;
 
-            if (AppConstants.GetMagiCADVersion() < 20161100)
+            if (AppConstants.GetMagiCADVersion() < AppConstants.MagiCADMinVersionForManifoldCalcData)
             {
                 // The match is case-insensitive. Any other product gives an empty message.
                 if (CadData.ManifoldSupply.QPDID.ToLower().Contains("shunt"))

@@ -530,8 +530,8 @@ namespace CaldeTo.UI
 
 			// The && stops CalculateFlow from dividing by zero. Derived values must match to 6
 			// decimals, so finishing is blocked until the loop has caught up with the last edit.
-			e = e && CanCalculateFlow() && Math.Round(Flow_m, 6) == Math.Round(CalculateFlow(), 6);
-			e = e && Math.Round(Data.HeatingPower, 6) == Math.Round(CalculateHeatingPower(), 6);
+			e = e && CanCalculateFlow() && Math.Round(Flow_m, MAX_DECIMALS) == Math.Round(CalculateFlow(), MAX_DECIMALS);
+			e = e && Math.Round(Data.HeatingPower, MAX_DECIMALS) == Math.Round(CalculateHeatingPower(), MAX_DECIMALS);
 
 			return e;
 		}

@@ -34,7 +34,7 @@ namespace CaldeTo.UI
         {
             bool bRet = false;
             try {
-                if(CommandName == "LKSYFH") 
+                if(CommandName == AppConstants.ACAD_Command_FloorHeating) 
                     data = new FloorHeating(CommandName);
                 else 
                     data = new PotableWater(CommandName);
@@ -151,9 +151,9 @@ namespace CaldeTo.UI
                 data.SaveSettings();
 				
 				// Calculation data is asked for only on floor heating with a MagiCAD version
-				// number of at least 20161100; a null result from the dialog means the user
+				// of at least the minimum for calculation data; a null result from the dialog means the user
 				// cancelled and installation stops.
-				if (AppConstants.GetMagiCADVersion() >= 20161100 && data is FloorHeating)
+				if (AppConstants.GetMagiCADVersion() >= AppConstants.MagiCADMinVersionForManifoldCalcData && data is FloorHeating)
 				{
 					var floorHeatingData = data as FloorHeating;
 					var heatingSystem = floorHeatingData.GetSelectedMagiCADSystem() as MagiProjHeatingSystem;
