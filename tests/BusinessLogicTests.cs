@@ -16,8 +16,8 @@ namespace CaldeTo.Tests
         [Fact]
         public void MagiCADVersionTextNeedsEightDigits()
         {
-            Assert.Equal("2016.11", AppConstants.GetMagiCADVesionAsString(20161100));
-            Assert.Throws<Exception>(() => AppConstants.GetMagiCADVesionAsString(2016110));
+            Assert.Equal("2016.11", AppConstants.GetMagiCADVersionAsString(20161100));
+            Assert.Throws<Exception>(() => AppConstants.GetMagiCADVersionAsString(2016110));
         }
 
         [Fact]

@@ -159,7 +159,7 @@ namespace CaldeTo.ACADApplication
                 // Any version below the minimum stops here before calculation data is touched.
                 if (AppConstants.GetMagiCADVersion() < AppConstants.MagiCADMinVersionForManifoldCalcData)
                     throw new System.Exception(string.Format("For this operation the MagiCAD version {0} or higher is required.",
-             AppConstants.GetMagiCADVesionAsString(AppConstants.MagiCADMinVersionForManifoldCalcData)));
+             AppConstants.GetMagiCADVersionAsString(AppConstants.MagiCADMinVersionForManifoldCalcData)));
 
                 FHManifoldCalcDataUpdater.UpdateFHManifoldCalcData();
             }

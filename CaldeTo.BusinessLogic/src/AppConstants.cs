@@ -48,7 +48,7 @@ namespace CaldeTo.BusinessLogic
         /// <summary>
         /// Converts int value of MagiCAD version to string (20161100 => 2016.11)
         /// </summary>
-        public static string GetMagiCADVesionAsString(int ver)
+        public static string GetMagiCADVersionAsString(int ver)
         {
             string ret = ver.ToString();
             // The value must have exactly eight digits, as in 20161100; any other length is

@@ -75,11 +75,11 @@ namespace CaldeTo.BusinessLogic
             MagiComUtils magiComUtils = MagiComUtils.GetMagiComUtilsInstance();
             // Items are gathered only when the selection ends normally; otherwise an empty list is
             // returned.
-            SelectObjectsRetVal _param = SelectObjectsRetVal.OK;
+            SelectObjectsRetVal selectionResult = SelectObjectsRetVal.OK;
             AcadHandlesList filteredHandlesList = ACADUtils.SelectObjects(
                 AppConstants.ApplicationName + " Select LK Systems manifolds for the list of materials",
-                ref _param, false);
-            if (_param == SelectObjectsRetVal.OK)
+                ref selectionResult, false);
+            if (selectionResult == SelectObjectsRetVal.OK)
             {
                 // The MagiCAD logging flags are turned off during the loop and then restored, in a
                 // finally block so that an exception does not leave them off.
@@ -116,23 +116,23 @@ namespace CaldeTo.BusinessLogic
                             // selected.
                             if (!HandlesProcessed.Contains(HandleEx_parentHandle))
                             {
-                                CAD_Data _q = JSonSerializer.Deserialize<CAD_Data>(sXData);
-                                if (_q != null)
+                                CAD_Data cadData = JSonSerializer.Deserialize<CAD_Data>(sXData);
+                                if (cadData != null)
                                 {
                                     HandlesProcessed.Add(HandleEx_parentHandle);
-                                    foreach (var bom_item in _q.BOM)
+                                    foreach (var bom_item in cadData.BOM)
                                     {
                                         // Rows are merged only when article, title and manifold
                                         // description all match. Identical items from differently
                                         // described manifolds stay as separate lines.
-                                        BOM_Item _bi = ret.Find(bi => 
+                                        BOM_Item existingItem = ret.Find(bi => 
                                             bi.ArticleNumber == bom_item.ArticleNumber && 
-                                            bi.Description == _q.Description && 
+                                            bi.Description == cadData.Description && 
                                             bi.Title == bom_item.Title);
-                                        if (_bi != null)
-                                            _bi.Amount += bom_item.Amount;
+                                        if (existingItem != null)
+                                            existingItem.Amount += bom_item.Amount;
                                         else
-                                            ret.Add(new BOM_Item(_q.Description, bom_item.ArticleNumber, bom_item.NRFNumber, bom_item.Title, bom_item.Amount));
+                                            ret.Add(new BOM_Item(cadData.Description, bom_item.ArticleNumber, bom_item.NRFNumber, bom_item.Title, bom_item.Amount));
                                     }
                                 }
                             }

@@ -56,28 +56,28 @@ namespace CaldeTo.BusinessLogic
             CadData.InstallationHeight_mm = InstallationHeight_mm;
 
             #region REPOSITIONING THE MANIFOLD AND THE CABINET ACCORDING THE INSTALLATION HEIGHT AND THE CABINET HEIGHT
-            double v;
+            double heightOffset;
             if (HasCabinet())
             {
                 QModelParameters qModelParameters = new QModelParameters(CadData.Cabinet.QModelParams);
                 double cabinetHeight = double.Parse(qModelParameters.GetQModelParam("HBX"));
                 // The offset is half the cabinet's HBX value plus the installation height. For
                 // example, HBX 800 and 300 mm give 700. double.Parse throws if HBX is not numeric.
-                v = cabinetHeight / 2 + CadData.InstallationHeight_mm;
+                heightOffset = cabinetHeight / 2 + CadData.InstallationHeight_mm;
             }
             else
             {
                 // Without a cabinet, the offset moves the return manifold's Z to the installation
                 // height. For example, Z 50 and 300 mm give an offset of 250.
-                v = CadData.InstallationHeight_mm - CadData.ManifoldReturn.Position.Z;
+                heightOffset = CadData.InstallationHeight_mm - CadData.ManifoldReturn.Position.Z;
             }
 
-        // Supply, return and cabinet all get the same offset, so their positions relative to each
-        // other stay the same.
-        CadData.ManifoldSupply.Position.Z += v;
-            CadData.ManifoldReturn.Position.Z += v;
+            // Supply, return and cabinet all get the same offset, so their positions relative to
+            // each other stay the same.
+            CadData.ManifoldSupply.Position.Z += heightOffset;
+            CadData.ManifoldReturn.Position.Z += heightOffset;
 
-            CadData.Cabinet.Position.Z += v;
+            CadData.Cabinet.Position.Z += heightOffset;
 
             #endregion
 
@@ -161,9 +161,9 @@ namespace CaldeTo.BusinessLogic
 
             MCProductPackage.Add(CadData.ManifoldSupply.MC_Handle);
 
-            AcadHandlesList l = MagiComUtils.GetPackagePartList(CadData.ManifoldSupply.MC_Handle);
+            AcadHandlesList packageParts = MagiComUtils.GetPackagePartList(CadData.ManifoldSupply.MC_Handle);
 
-            MCProductPackage.Add(l);
+            MCProductPackage.Add(packageParts);
 
             double pipeSeriesFitOnLength = GetPipeSeriesFitOnLengthValue(CadData.ManifoldSupply.FeedPipeDiameter);
 
@@ -175,7 +175,7 @@ namespace CaldeTo.BusinessLogic
                 string nBranchHandle = string.Empty;
                 // The first branch or plug part in the manifold package is used for the return
                 // valve. If there is none, the whole install fails.
-                foreach (string s in l)
+                foreach (string s in packageParts)
                 {
                     if (MagiComUtils.IsPartOfType(s, "EWAPART_EXTPART_NBRANCH") ||
                        MagiComUtils.IsPartOfType(s, "EWAPART_PLUG"))

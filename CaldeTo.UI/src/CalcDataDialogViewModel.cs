@@ -520,20 +520,20 @@ namespace CaldeTo.UI
 
 		public bool IsValid()
 		{
-			bool e = true;
+			bool valid = true;
 			
-			e &= Data.HeatingPower > 0;
-			e &= Data.PressureDrop > 0;
-			e &= Flow_m > 0;
+			valid &= Data.HeatingPower > 0;
+			valid &= Data.PressureDrop > 0;
+			valid &= Flow_m > 0;
 
-			e &= Data.DeltaT >= DeltaTMin && Data.DeltaT <= DeltaTMax;
+			valid &= Data.DeltaT >= DeltaTMin && Data.DeltaT <= DeltaTMax;
 
 			// The && stops CalculateFlow from dividing by zero. Derived values must match to 6
 			// decimals, so finishing is blocked until the loop has caught up with the last edit.
-			e = e && CanCalculateFlow() && Math.Round(Flow_m, MAX_DECIMALS) == Math.Round(CalculateFlow(), MAX_DECIMALS);
-			e = e && Math.Round(Data.HeatingPower, MAX_DECIMALS) == Math.Round(CalculateHeatingPower(), MAX_DECIMALS);
+			valid = valid && CanCalculateFlow() && Math.Round(Flow_m, MAX_DECIMALS) == Math.Round(CalculateFlow(), MAX_DECIMALS);
+			valid = valid && Math.Round(Data.HeatingPower, MAX_DECIMALS) == Math.Round(CalculateHeatingPower(), MAX_DECIMALS);
 
-			return e;
+			return valid;
 		}
 
 		const double WaterSpecificHeatCapacity = 4.184;

@@ -504,7 +504,7 @@ namespace Welvidor.ACADUtils
         
         public static Point3D TransformPointToWCS(Point3D pointToTransform)
         {
-            var post = dotNetPointToAcadPoint(pointToTransform);
+            var acadPoint = dotNetPointToAcadPoint(pointToTransform);
 
             // get a reference to the active document, editor, and database
 
@@ -531,13 +531,13 @@ namespace Welvidor.ACADUtils
                 ucs.Yaxis,
                 ucs.Zaxis);
 
-            pointTransformed = post.TransformBy(mat);
+            pointTransformed = acadPoint.TransformBy(mat);
 
             return AcadPointToDotNetPoint(pointTransformed);
         }
-        public static Vector3D TransformVectorToWCS(Vector3D vectorToTransForm)
+        public static Vector3D TransformVectorToWCS(Vector3D vectorToTransform)
         {
-            Autodesk.AutoCAD.Geometry.Vector3d vectorToTransform = dotNetVectorToAcadVector(vectorToTransForm);
+            Autodesk.AutoCAD.Geometry.Vector3d acadVector = dotNetVectorToAcadVector(vectorToTransform);
 
             // get a reference to the active document, editor, and database
 
@@ -563,7 +563,7 @@ namespace Welvidor.ACADUtils
                 ucs.Yaxis,
                 ucs.Zaxis);
 
-            vectorTransformed = vectorToTransform.TransformBy(mat);
+            vectorTransformed = acadVector.TransformBy(mat);
 
             return AcadVectorToDotNetVector(vectorTransformed);
         }

@@ -631,38 +631,38 @@ namespace Welvidor.ACADUtils
         private void CheckCOMResult(int err)
         {
             // Convert last error message to be usable without calling API again
-            string le = GetLastError();
-            // Order matters here: callers set mCallTrackerStr before calling this method, so cs
-            // holds the call that has just run, its result code and the last error.
-            string cs = mCallTrackerStr + " return " + err.ToString() + ". " + le;
+            string lastError = GetLastError();
+            // Order matters here: callers set mCallTrackerStr before calling this method, so the
+            // summary holds the call that has just run, its result code and the last error.
+            string callSummary = mCallTrackerStr + " return " + err.ToString() + ". " + lastError;
 
             // err < 0 means that something bad happened
             if (err < 0 && mLogErrors)
             {
-                // smg collects the text of every ErrorMsg element, one per line.
-                string smg = string.Empty;
+                // The message collects the text of every ErrorMsg element, one per line.
+                string message = string.Empty;
                 try
                 {
-                    // le is parsed as XML, and if parsing fails the exception is swallowed and smg
-                    // stays empty.
-                    XmlDocument lod = new XmlDocument();
-                    lod.LoadXml(le);
-                    XmlNodeList lnl = lod.GetElementsByTagName("ErrorMsg");
-                    foreach (XmlNode lnd in lnl)
+                    // The last error is parsed as XML, and if parsing fails the exception is swallowed
+                    // and the message stays empty.
+                    XmlDocument errorXml = new XmlDocument();
+                    errorXml.LoadXml(lastError);
+                    XmlNodeList errorNodes = errorXml.GetElementsByTagName("ErrorMsg");
+                    foreach (XmlNode errorNode in errorNodes)
                     {
-                        if (smg.Length > 0)
-                            smg += "\n";
-                        smg += lnd.InnerText;
+                        if (message.Length > 0)
+                            message += "\n";
+                        message += errorNode.InnerText;
                     }
                 }
                 catch { }
 
                 // If no ErrorMsg text was found, the full call summary is used as the message
                 // instead.
-                if (smg == string.Empty)
-                    smg = cs;
+                if (message == string.Empty)
+                    message = callSummary;
 
-                throw new MagiCOMException(smg, err, le, mCallTrackerStr);
+                throw new MagiCOMException(message, err, lastError, mCallTrackerStr);
             }
         }
         
