@@ -108,15 +108,12 @@ namespace CaldeTo.BusinessLogic
 
         public static bool IsMagiCADLoaded()
         {
-            bool magiCADLoaded = false;
-            magiCADLoaded = MagiComUtils.GetMagiComUtilsInstance().IsMagiCADLoaded();
-            return magiCADLoaded;
+            return MagiComUtils.GetMagiComUtilsInstance().IsMagiCADLoaded();
         }
 
         public static int GetMagiCADVersion()
         {
-            int ret = MagiComUtils.GetMagiComUtilsInstance().GetVersion();
-            return ret;
+            return MagiComUtils.GetMagiComUtilsInstance().GetVersion();
         }
 
         /// <summary>
@@ -128,8 +125,7 @@ namespace CaldeTo.BusinessLogic
         {
             // Relies on the installation folder sitting one level below the folder that holds the
             // file.
-            string debugPath = InstallationInfo.GetInstance().GetInstallationDirectory() + @"\..\" + filename;
-            return debugPath;
+            return InstallationInfo.GetInstance().GetInstallationDirectory() + @"\..\" + filename;
         }
 
         /// <summary>

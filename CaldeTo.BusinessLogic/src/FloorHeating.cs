@@ -83,8 +83,7 @@ namespace CaldeTo.BusinessLogic
 
             // This is serialized after the height shift but before any part is created. The stored
             // data holds the raised positions but none of the user codes or handles set later.
-            string xData = JSonSerializer.Serialize(CadData);
-            XData = xData;
+            XData = JSonSerializer.Serialize(CadData);
 
             if (!CreateManifold(UserCode, PredefinedCalcData))
                 return false;

@@ -50,9 +50,7 @@ namespace Welvidor.Utils
                 // CodeBase is a file URI; the path is taken from it and unescaped, so spaces
                 // encoded as %20 become spaces again.
                 UriBuilder uri = new UriBuilder(sourcePath);
-                string path = Uri.UnescapeDataString(uri.Path);
-                
-                return path;
+                return Uri.UnescapeDataString(uri.Path);
             }
             
             throw new Exception("Can not get entry assembly.");

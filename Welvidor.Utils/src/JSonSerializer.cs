@@ -16,9 +16,7 @@ namespace Welvidor.Utils
             {
                 serializer.WriteObject(stream, t);
 
-                string jsonString = Encoding.UTF8.GetString(stream.ToArray());
-
-                return jsonString;
+                return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
 
@@ -29,9 +27,7 @@ namespace Welvidor.Utils
             // Input must be UTF-8 JSON whose shape matches T.
             using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(jsonString)))
             {
-                T t = (T)serializer.ReadObject(stream);
-
-                return t;
+                return (T)serializer.ReadObject(stream);
             }
         }
     }

@@ -32,8 +32,6 @@ namespace Welvidor.ACADUtils
                 pPtOpts.Message = "\n" + text;
                 PromptPointResult pPtRes = acaddoc.Editor.GetPoint(pPtOpts);
 
-                var acadPoint = pPtRes.Value;
-
                 // Status is not checked, so a cancelled pick returns whatever Value the result
                 // carries; exceptions yield the origin instead.
                 point = new Point3D(pPtRes.Value.X, pPtRes.Value.Y, pPtRes.Value.Z);
@@ -214,25 +212,21 @@ namespace Welvidor.ACADUtils
 
         static Point3D AcadPointToDotNetPoint(Autodesk.AutoCAD.Geometry.Point3d acadPoint)
         {
-            Point3D point = new Point3D(acadPoint.X, acadPoint.Y, acadPoint.Z);
-            return point;
+            return new Point3D(acadPoint.X, acadPoint.Y, acadPoint.Z);
         }
 
         static Autodesk.AutoCAD.Geometry.Point3d dotNetPointToAcadPoint(Point3D dotNetPoint)
         {
-            Autodesk.AutoCAD.Geometry.Point3d point = new Autodesk.AutoCAD.Geometry.Point3d(dotNetPoint.X, dotNetPoint.Y, dotNetPoint.Z);
-            return point;
+            return new Autodesk.AutoCAD.Geometry.Point3d(dotNetPoint.X, dotNetPoint.Y, dotNetPoint.Z);
         }
 
         static Vector3D AcadVectorToDotNetVector(Autodesk.AutoCAD.Geometry.Vector3d acadVector)
         {
-            Vector3D dotNetVector = new Vector3D(acadVector.X, acadVector.Y, acadVector.Z);
-            return dotNetVector;
+            return new Vector3D(acadVector.X, acadVector.Y, acadVector.Z);
         }
         static Autodesk.AutoCAD.Geometry.Vector3d dotNetVectorToAcadVector(Vector3D dotNetVector)
         {
-            Autodesk.AutoCAD.Geometry.Vector3d acadVector = new Autodesk.AutoCAD.Geometry.Vector3d(dotNetVector.X, dotNetVector.Y, dotNetVector.Z);
-            return acadVector;
+            return new Autodesk.AutoCAD.Geometry.Vector3d(dotNetVector.X, dotNetVector.Y, dotNetVector.Z);
         }
 
         public static Vector3D TransformByUCS(Vector3D vector)
@@ -241,8 +235,7 @@ namespace Welvidor.ACADUtils
             // CurrentUserCoordinateSystem maps user to world, so this takes a UCS vector into
             // world space; translation does not affect vectors.
             acadVector = acadVector.TransformBy(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem);
-            vector = AcadVectorToDotNetVector(acadVector);
-            return vector;
+            return AcadVectorToDotNetVector(acadVector);
         }
 
         public static Point3D TransformByUCS(Point3D point)
@@ -250,7 +243,7 @@ namespace Welvidor.ACADUtils
             Autodesk.AutoCAD.Geometry.Point3d acadPoint = dotNetPointToAcadPoint(point);
             acadPoint = acadPoint.TransformBy(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem);
 
-            return AcadPointToDotNetPoint(acadPoint); ;
+            return AcadPointToDotNetPoint(acadPoint);
         }
 
         public static AcadHandlesList SelectObjects(string prompt, ref SelectObjectsRetVal retVal, bool bSingleOnly)
@@ -356,9 +349,7 @@ namespace Welvidor.ACADUtils
             Autodesk.AutoCAD.Geometry.Vector3d acadVector2 = new Autodesk.AutoCAD.Geometry.Vector3d(vector2.X, vector2.Y, vector2.Z);
 
             // The 3D angle is unsigned, from 0 to pi, whatever the order of the two vectors.
-            double dangle = acadVector1.GetAngleTo(acadVector2);
-
-            return dangle;
+            return acadVector1.GetAngleTo(acadVector2);
         }
 
         public static Point3D MovePointByVector(Point3D position, Vector3D moveByVector)
@@ -490,8 +481,7 @@ namespace Welvidor.ACADUtils
 
 
             // Erased objects are not returned, since the first argument is false.
-            ObjectId id = doc.Database.GetObjectId(false, handle, 0);
-            return id;
+            return doc.Database.GetObjectId(false, handle, 0);
         }
         public static bool IsOrthModeOn()
         {
@@ -506,11 +496,10 @@ namespace Welvidor.ACADUtils
         {
             var acadPoint = dotNetPointToAcadPoint(pointToTransform);
 
-            // get a reference to the active document, editor, and database
+            // get a reference to the active document and editor
 
             Autodesk.AutoCAD.ApplicationServices.Document dwg = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Autodesk.AutoCAD.EditorInput.Editor ed = dwg.Editor;
-            Autodesk.AutoCAD.DatabaseServices.Database db = dwg.Database;
 
             Autodesk.AutoCAD.Geometry.Point3d pointTransformed = new Autodesk.AutoCAD.Geometry.Point3d();
             Autodesk.AutoCAD.Geometry.Matrix3d mat = new Autodesk.AutoCAD.Geometry.Matrix3d();
@@ -539,12 +528,11 @@ namespace Welvidor.ACADUtils
         {
             Autodesk.AutoCAD.Geometry.Vector3d acadVector = dotNetVectorToAcadVector(vectorToTransform);
 
-            // get a reference to the active document, editor, and database
+            // get a reference to the active document and editor
 
 
             Autodesk.AutoCAD.ApplicationServices.Document dwg = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Autodesk.AutoCAD.EditorInput.Editor ed = dwg.Editor;
-            Autodesk.AutoCAD.DatabaseServices.Database db = dwg.Database;
 
             Autodesk.AutoCAD.Geometry.Vector3d vectorTransformed = new Autodesk.AutoCAD.Geometry.Vector3d();
             Autodesk.AutoCAD.Geometry.Matrix3d mat = new Autodesk.AutoCAD.Geometry.Matrix3d();
@@ -596,12 +584,10 @@ namespace Welvidor.ACADUtils
             // OffsetX..M44. The translation therefore lands in M14, M24, M34 rather than
             // OffsetX/Y/Z, so the result fits a column-vector convention, not WPF's row-vector
             // Transform.
-            Matrix3D matrix3D = new Matrix3D(mat[0, 0], mat[0, 1], mat[0, 2], mat[0, 3],
-                                            mat[1, 0], mat[1, 1], mat[1, 2], mat[1, 3],
-                                            mat[2, 0], mat[2, 1], mat[2, 2], mat[2, 3],
-                                            mat[3, 0], mat[3, 1], mat[3, 2], mat[3, 3]);
-
-            return matrix3D;
+            return new Matrix3D(mat[0, 0], mat[0, 1], mat[0, 2], mat[0, 3],
+                                mat[1, 0], mat[1, 1], mat[1, 2], mat[1, 3],
+                                mat[2, 0], mat[2, 1], mat[2, 2], mat[2, 3],
+                                mat[3, 0], mat[3, 1], mat[3, 2], mat[3, 3]);
         }
 
     }

@@ -193,8 +193,7 @@ namespace Welvidor.ACADUtils
             {
                 CheckLoaded();
 
-                string lerr = mMc.getLastError();
-                return lerr;
+                return mMc.getLastError();
             }
         }
 
